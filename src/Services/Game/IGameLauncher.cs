@@ -1,0 +1,10 @@
+namespace Zalsarix.Launcher.Services.Game;
+
+public interface IGameLauncher
+{
+    /// <summary>
+    /// Checked before Launch() to decide whether the game can start.
+    /// </summary>
+    bool CanLaunch();
+    void Launch();
+}

@@ -1,0 +1,14 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Zalsarix.Launcher.Models;
+
+namespace Zalsarix.Launcher.Services.Install;
+
+public interface IInstallService
+{
+    /// <summary>
+    /// Gets the install manifest that InstallAsync then installs.
+    /// </summary>
+    Task<InstallManifest> FetchInstallInfoAsync(CancellationToken ct);
+    Task InstallAsync(InstallManifest manifest, System.IProgress<OverallProgress>? progress, CancellationToken ct);
+}
