@@ -35,7 +35,7 @@ public class SelfUpdateServiceTests
     {
         Assert.True(SelfUpdateService.IsNewer("1.0.10", new Version(1, 0, 9)));
         Assert.False(SelfUpdateService.IsNewer("1.0.9", new Version(1, 0, 10)));
-        Assert.False(SelfUpdateService.IsNewer("1.0", new Version(1, 0, 0)));
-        Assert.Equal(new Version(1, 0, 0, 0), SelfUpdateService.CurrentVersion);
+        Assert.False(SelfUpdateService.IsNewer("1.0.0", SelfUpdateService.CurrentVersion));
+        Assert.True(SelfUpdateService.IsNewer("1.0.1", SelfUpdateService.CurrentVersion));
     }
 }

@@ -73,11 +73,7 @@ public sealed class SelfUpdateService : ISelfUpdateService
 
     /// <summary>Whether the version text names a newer version than current (1.0.10 &gt; 1.0.9).</summary>
     public static bool IsNewer(string? version, Version current)
-        => Version.TryParse(version?.Trim().TrimStart('v', 'V'), out var v) && Normalize(v) > Normalize(current);
-
-    // Missing parts count as 0, so "1.0" equals "1.0.0.0".
-    private static Version Normalize(Version v)
-        => new(v.Major, v.Minor, Math.Max(v.Build, 0), Math.Max(v.Revision, 0));
+        => Version.TryParse(version?.Trim().TrimStart('v', 'V'), out var v) && v > current;
 
     private void DeleteLeftover()
     {

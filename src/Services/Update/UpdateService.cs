@@ -59,6 +59,7 @@ public sealed class UpdateService : IUpdateService
         IProgress<OverallProgress>? progress, CancellationToken ct)
     {
         var patch = new List<PatchItem>();
+        long bytesTotal = manifest.Sum(f => Math.Max(f.Size, 0)), bytesDone = 0;
         for (int i = 0; i < manifest.Count; i++)
         {
             ct.ThrowIfCancellationRequested();
@@ -66,8 +67,9 @@ public sealed class UpdateService : IUpdateService
             progress?.Report(new OverallProgress
             {
                 CurrentFile = file.RelativePath, FilesDone = i, FilesTotal = manifest.Count,
-                BytesReceived = i, BytesTotal = manifest.Count,
+                BytesReceived = bytesDone, BytesTotal = bytesTotal, IsIndeterminate = bytesTotal <= 0,
             });
+            bytesDone += Math.Max(file.Size, 0);
 
             var path = LocalPath(file);
             PatchReason? reason = null;
