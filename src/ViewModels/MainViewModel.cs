@@ -240,13 +240,12 @@ public sealed partial class MainViewModel : ObservableObject
         State = LauncherState.Launching;
         SetStatus("StLaunching");
         _game.Launch();
-        if (_config.Settings.CloseOnLaunch)
+        if (_config.Settings.CloseOnLaunch) CloseRequested?.Invoke();
+        else
         {
-            CloseRequested?.Invoke();
-            return Task.CompletedTask;
+            State = LauncherState.Ready;
+            SetStatus("StReady");
         }
-        State = LauncherState.Ready;
-        SetStatus("StReady");
         return Task.CompletedTask;
     }
 

@@ -93,15 +93,9 @@ public sealed class GameServer : IDisposable
         }
         switch (path[prefix.Length..])
         {
-            case "Update.txt":
-                if (File.Exists(Path.Combine(_root, "Update.txt"))) WriteDataFile(ctx, "Update.txt");
-                else WriteText(ctx, UpdateList());
-                break;
+            case "Update.txt": WriteDataFile(ctx, "Update.txt", UpdateList); break;
             case "banner/index.php": WriteDataFile(ctx, "banner.json"); break;
-            case "banner/install.php":
-                if (File.Exists(Path.Combine(_root, "install.json"))) WriteDataFile(ctx, "install.json");
-                else WriteText(ctx, InstallInfo());
-                break;
+            case "banner/install.php": WriteDataFile(ctx, "install.json", InstallInfo); break;
             case "launcher.json": WriteDataFile(ctx, "launcher.json"); break;
             case "client.zip": WriteFile(ctx, ClientZip()); break;
             case var rel:
@@ -142,11 +136,13 @@ public sealed class GameServer : IDisposable
         return zip;
     }
 
-    private void WriteDataFile(HttpListenerContext ctx, string name)
+    /// <summary>The data folder's file when present, else what <paramref name="made"/> makes, else 404.</summary>
+    private void WriteDataFile(HttpListenerContext ctx, string name, Func<string>? made = null)
     {
         var file = Path.Combine(_root, name);
-        if (!File.Exists(file)) { ctx.Response.StatusCode = 404; return; }
-        WriteText(ctx, File.ReadAllText(file).Replace("{base}", BaseUrl));
+        if (File.Exists(file)) WriteText(ctx, File.ReadAllText(file).Replace("{base}", BaseUrl));
+        else if (made is not null) WriteText(ctx, made());
+        else ctx.Response.StatusCode = 404;
     }
 
     private static void WriteText(HttpListenerContext ctx, string text)
