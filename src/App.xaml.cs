@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Threading;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Zalsarix.Launcher.Core;
 using Zalsarix.Launcher.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 
 namespace Zalsarix.Launcher;
 

@@ -1,6 +1,3 @@
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
-using Serilog;
 using Zalsarix.Launcher.Core;
 using Zalsarix.Launcher.Services.Api;
 using Zalsarix.Launcher.Services.Config;
@@ -12,6 +9,9 @@ using Zalsarix.Launcher.Services.Net;
 using Zalsarix.Launcher.Services.SelfUpdate;
 using Zalsarix.Launcher.Services.Update;
 using Zalsarix.Launcher.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Serilog;
 
 namespace Zalsarix.Launcher;
 

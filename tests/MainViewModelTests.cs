@@ -73,6 +73,9 @@ public class MainViewModelTests
         Assert.Equal(Loc.T("StConfigure"), vm.StatusText);
         Assert.Equal(Loc.T("BtnUnavailable"), vm.MainButtonText);
         Assert.False(vm.MainActionCommand.CanExecute(null));
+        Assert.False(vm.VerifyFilesCommand.CanExecute(null));
+        Assert.False(vm.ReinstallCommand.CanExecute(null));
+        Assert.False(vm.IsNewsLoading);
         Assert.Equal(Loc.T("ConfigureTxt"), vm.ServerText);
     }
 

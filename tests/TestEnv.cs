@@ -18,11 +18,7 @@ public sealed class TestEnv : IDisposable
     {
         Root = Directory.CreateTempSubdirectory("zalsarix-").FullName;
         CopyDir(Path.Combine(AppContext.BaseDirectory, "sample"), Root);
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        Server = new GameServer(Root, port);
+        Server = new GameServer(Root, FreePort());
         Server.Start();
         DeleteDir(GameDir);
         WriteLauncherTxt($"url={Server.BaseUrl}\n{settings}");
@@ -36,6 +32,15 @@ public sealed class TestEnv : IDisposable
 
     /// <summary>The services exactly as the program composes them.</summary>
     public static ServiceProvider Services() => Composition.BuildServices();
+
+    public static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
 
     public void InstallClient() => CopyDir(Server.ClientDir, GameDir);
 

@@ -105,6 +105,23 @@ public class UpdateServiceTests
     }
 
     [Fact]
+    public async Task A_download_that_times_out_is_retried()
+    {
+        using var env = new TestEnv();
+        using var proxy = new StallingProxy(env.Server.BaseUrl, TimeSpan.FromSeconds(4));
+        TestEnv.WriteLauncherTxt($"url={proxy.BaseUrl}\ntimeout=1\nretries=2");
+        env.InstallClient();
+        File.Delete(GamePath("data/map01.dat"));
+        using var services = TestEnv.Services();
+        var update = services.GetRequiredService<IUpdateService>();
+
+        var patch = await update.ComputePatchAsync(await update.FetchManifestAsync(default), NoProgress, default);
+        Assert.Same(PatchResult.Empty, await update.ApplyPatchAsync(patch, NoProgress, default));
+        Assert.Equal(2, proxy.FileRequests);
+        Assert.True(File.Exists(GamePath("data/map01.dat")));
+    }
+
+    [Fact]
     public async Task A_file_still_corrupt_after_the_retries_gives_ErrCorrupted()
     {
         using var env = new TestEnv();

@@ -1,7 +1,4 @@
 using System.Diagnostics;
-using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.Input;
-using Microsoft.Extensions.Logging;
 using Zalsarix.Launcher.Core;
 using Zalsarix.Launcher.Helpers;
 using Zalsarix.Launcher.Models;
@@ -11,6 +8,9 @@ using Zalsarix.Launcher.Services.Game;
 using Zalsarix.Launcher.Services.Install;
 using Zalsarix.Launcher.Services.SelfUpdate;
 using Zalsarix.Launcher.Services.Update;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.Extensions.Logging;
 
 namespace Zalsarix.Launcher.ViewModels;
 
@@ -86,7 +86,7 @@ public sealed partial class MainViewModel : ObservableObject
     public bool IsProgressVisible => ProgressInfo is not null;
     public bool CanCancel => State is LauncherState.Updating or LauncherState.Installing;
     public IReadOnlyList<NewsItem> LatestNews => ServerInfo?.News.Take(LatestNewsCount).ToList() ?? [];
-    public bool IsNewsLoading => ServerInfo is null;
+    public bool IsNewsLoading => ServerInfo is null && _config.Settings.IsConfigured;
     public string ServerText => _config.Settings.IsConfigured ? _config.Settings.BaseUrl : Loc.T("ConfigureTxt");
     public string ExecutableText => _config.Settings.GameExe;
 
@@ -125,7 +125,7 @@ public sealed partial class MainViewModel : ObservableObject
     [RelayCommand(CanExecute = nameof(CanCancel))]
     private void Cancel() => _cts?.Cancel();
 
-    private bool CanStartOperation() => !IsBusy;
+    private bool CanStartOperation() => !IsBusy && _config.Settings.IsConfigured;
 
     [RelayCommand(CanExecute = nameof(CanStartOperation))]
     private Task VerifyFiles() => RunAsync(CheckAsync);

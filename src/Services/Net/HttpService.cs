@@ -1,8 +1,8 @@
 using System.Net;
 using System.Net.Http;
+using Zalsarix.Launcher.Services.Config;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Zalsarix.Launcher.Services.Config;
 
 namespace Zalsarix.Launcher.Services.Net;
 

@@ -1,10 +1,10 @@
 using System.Diagnostics;
-using Microsoft.Extensions.Logging;
-using Newtonsoft.Json.Linq;
 using Zalsarix.Launcher.Core;
 using Zalsarix.Launcher.Services.Config;
 using Zalsarix.Launcher.Services.Download;
 using Zalsarix.Launcher.Services.Net;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json.Linq;
 
 namespace Zalsarix.Launcher.Services.SelfUpdate;
 

@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Logging;
 using Zalsarix.Launcher.Core;
 using Zalsarix.Launcher.Helpers;
 using Zalsarix.Launcher.Models;
@@ -6,6 +5,7 @@ using Zalsarix.Launcher.Services.Config;
 using Zalsarix.Launcher.Services.Download;
 using Zalsarix.Launcher.Services.Hashing;
 using Zalsarix.Launcher.Services.Net;
+using Microsoft.Extensions.Logging;
 
 namespace Zalsarix.Launcher.Services.Update;
 
@@ -133,7 +133,7 @@ public sealed class UpdateService : IUpdateService
                 }
                 _log.LogWarning("Hash mismatch after download of {File} (attempt {Attempt})", file.RelativePath, attempt + 1);
             }
-            catch (Exception ex) when (ex is not (OperationCanceledException or FileInUseException) && attempt < retries)
+            catch (Exception ex) when (ex is not FileInUseException && !(ex is OperationCanceledException && ct.IsCancellationRequested) && attempt < retries)
             {
                 _log.LogWarning(ex, "Download of {File} failed (attempt {Attempt})", file.RelativePath, attempt + 1);
             }
