@@ -23,6 +23,18 @@ public class SelfUpdateServiceTests
     }
 
     [Fact]
+    public async Task A_launcher_download_that_times_out_is_no_update()
+    {
+        using var env = new TestEnv("timeout=1");
+        using var proxy = new StallingProxy(env.Server.BaseUrl, TimeSpan.FromSeconds(4));
+        // The proxy never answers this path: the download can only time out.
+        File.WriteAllText(Path.Combine(env.Root, "launcher.json"),
+            $"{{ \"version\": \"9.0.0\", \"url\": \"{proxy.BaseUrl}/Updates/launcher/none.exe\" }}");
+        using var services = TestEnv.Services();
+        Assert.False(await services.GetRequiredService<ISelfUpdateService>().CheckAndApplyAsync(default));
+    }
+
+    [Fact]
     public async Task An_unconfigured_launcher_does_not_look()
     {
         TestEnv.WriteLauncherTxt("# no url yet");

@@ -56,7 +56,7 @@ public sealed class SelfUpdateService : ISelfUpdateService
         {
             await _download.DownloadAsync(url, fresh, -1, null, ct).ConfigureAwait(false);
         }
-        catch (Exception ex) when (ex is not OperationCanceledException)
+        catch (Exception ex) when (!(ex is OperationCanceledException && ct.IsCancellationRequested))
         {
             _log.LogWarning(ex, "Launcher update download failed");
             return false;
