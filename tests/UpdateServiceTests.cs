@@ -50,7 +50,7 @@ public class UpdateServiceTests
 
         var manifest = await install.FetchInstallInfoAsync(default);
         Assert.NotNull(manifest);
-        await install.InstallAsync(manifest, NoProgress, default);
+        await install.InstallAsync(manifest, null, default); // no progress reporter is allowed
 
         Assert.True(services.GetRequiredService<IUpdateService>().IsInstalled());
         Assert.True(File.Exists(GamePath("data/items.dat")));

@@ -74,7 +74,7 @@ public sealed class InstallService : IInstallService
         string url = GoogleDrive.Resolve(manifest.DownloadUrl);
         _log.LogInformation("Installing client v{Version} from {Url}", manifest.Version, url);
 
-        var fileProgress = new ActionProgress<FileProgress>(fp => progress!.Report(new OverallProgress
+        var fileProgress = new ActionProgress<FileProgress>(fp => progress?.Report(new OverallProgress
         {
             CurrentFile = "Baixando cliente…",
             FilesDone = 0,
@@ -94,7 +94,7 @@ public sealed class InstallService : IInstallService
         // Post-install validation against the server manifest (best effort).
         try
         {
-            progress!.Report(new OverallProgress { CurrentFile = "Validando arquivos…", IsIndeterminate = true });
+            progress?.Report(new OverallProgress { CurrentFile = "Validando arquivos…", IsIndeterminate = true });
             var remote = await _update.FetchManifestAsync(ct).ConfigureAwait(false);
             var patch = await _update.ComputePatchAsync(remote, progress, ct).ConfigureAwait(false);
             if (patch.Count > 0)
@@ -155,7 +155,7 @@ public sealed class InstallService : IInstallService
             doneBytes += entry.Length;
             doneFiles++;
 
-            progress!.Report(new OverallProgress
+            progress?.Report(new OverallProgress
             {
                 CurrentFile = "Extraindo: " + entry.Name,
                 FilesDone = doneFiles,
