@@ -105,8 +105,8 @@ public sealed class ApiService : IApiService
     /// Absolute http(s) values pass through unchanged; anything else is treated as relative to
     /// BaseUrl.
     /// </summary>
-    private string ResolveUrl(string? value)
-        => string.IsNullOrWhiteSpace(value) ? null!
+    private string? ResolveUrl(string? value)
+        => string.IsNullOrWhiteSpace(value) ? null
          : UrlHelper.IsHttp(value) ? value
          : UrlHelper.Combine(_config.Settings.BaseUrl, value);
 
@@ -114,7 +114,7 @@ public sealed class ApiService : IApiService
     /// Markdown marker runs become one space and whitespace is collapsed, e.g. "**New**\n\nmap"
     /// gives "New map".
     /// </summary>
-    private static string CleanExcerpt(string s)
+    private static string CleanExcerpt(string? s)
     {
         if (string.IsNullOrWhiteSpace(s)) return string.Empty;
         s = Regex.Replace(s, @"[#*_>`~]+", " ");
@@ -123,7 +123,7 @@ public sealed class ApiService : IApiService
     }
 
     // Lookup case-insensitive por múltiplas chaves.
-    private static string Str(JObject o, params string[] keys)
+    private static string? Str(JObject o, params string[] keys)
     {
         // A key present with null or blank text falls through to the next key.
         foreach (var k in keys)
@@ -132,7 +132,7 @@ public sealed class ApiService : IApiService
                 v.ToString() is var s &&
                 !string.IsNullOrWhiteSpace(s))
                 return s;
-        return null!;
+        return null;
     }
 
     private static int? Int(JObject o, params string[] keys)

@@ -132,7 +132,7 @@ public sealed class InstallService : IInstallService
         {
             ct.ThrowIfCancellationRequested();
 
-            string? relative = entry.FullName.Replace('\\', '/');
+            string relative = entry.FullName.Replace('\\', '/');
             if (root is not null && relative.StartsWith(root, StringComparison.OrdinalIgnoreCase))
                 relative = relative[root.Length..];
             if (relative.Length == 0) continue;
